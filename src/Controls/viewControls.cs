@@ -1,0 +1,9 @@
+namespace Cordova.Controls
+{
+    public interface IGridControl
+    {
+        void RefreshControl();
+
+        MainWindow ParentWindow { get; }
+    }
+}
