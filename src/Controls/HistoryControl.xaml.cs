@@ -80,7 +80,7 @@ namespace Cordova.Controls
             pane.Header = formConfiguration.FormConfigDesc;
             lblStatusBar.Text = $"{formConfiguration.FormConfigDesc} ({sourceBranch.Path})";
 
-            foreach (Changeset changeset in parentWindow.Tasks.GetHistory(sourceBranch.Path))
+            foreach (Microsoft.TeamFoundation.VersionControl.Client.Changeset changeset in parentWindow.Tasks.GetHistory(sourceBranch.Path))
             {
               UHistory uHistoryItem = new UHistory();
               uHistoryItem.ChangesetId = changeset.ChangesetId;

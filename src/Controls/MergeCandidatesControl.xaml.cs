@@ -173,7 +173,7 @@ namespace Cordova.Controls
             uSelectedMergeCandidates.Sort();
 
             //Check if TF.exe exists
-            if (String.IsNullOrEmpty(Settings.Default.TFLocation) || !new FileInfo(Settings.Default.TFLocation).Exists)
+            if (String.IsNullOrEmpty(Properties.Settings.Default.TFLocation) || !new FileInfo(Properties.Settings.Default.TFLocation).Exists)
             {
                 MessageBox.Show("TF.exe location hasn't been configured properly. Please check the 'Executables' tab in 'General settings'.");
                 return;
@@ -190,11 +190,11 @@ namespace Cordova.Controls
                 sb.AppendLine(@"cd """ + targetBranch.LocalPath + @"""");
                 foreach (UMergeCandidate o in uSelectedMergeCandidates)
                 {
-                    sb.AppendLine(@"""" + Settings.Default.TFLocation + @""" merge /recursive /version:C" + o.ChangesetId.ToString() + "~C" + o.ChangesetId.ToString() + sBaseless + @" """ + sourceBranch.Path
+                    sb.AppendLine(@"""" + Properties.Settings.Default.TFLocation + @""" merge /recursive /version:C" + o.ChangesetId.ToString() + "~C" + o.ChangesetId.ToString() + sBaseless + @" """ + sourceBranch.Path
                     + @""" """ + targetBranch.Path + @"""");
 
                     // The checkin comment cannot have doublequotes, or we'll get an error 0x80133033
-                    sb.AppendLine(@"""" + Settings.Default.TFLocation + @""" checkin """ + @targetBranch.LocalPath +
+                    sb.AppendLine(@"""" + Properties.Settings.Default.TFLocation + @""" checkin """ + @targetBranch.LocalPath +
                         @""" /comment:""" + o.Comments.Replace(@"""", @"'") + @""" /recursive /noprompt");
                 }
 
@@ -273,7 +273,7 @@ namespace Cordova.Controls
 
             if (uSelectedHistory.Count > 0)
             {
-                LinkChangesetToWorkItem linkChangesetToWorkItem = new LinkChangesetToWorkItem(this, uSelectedHistory, parentWindow);
+                Cordova.Forms.LinkChangesetToWorkItem linkChangesetToWorkItem = new Cordova.Forms.LinkChangesetToWorkItem(this, uSelectedHistory, parentWindow);
                 linkChangesetToWorkItem.Owner = parentWindow;
                 linkChangesetToWorkItem.ShowDialog();
             }

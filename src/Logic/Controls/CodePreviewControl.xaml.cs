@@ -31,7 +31,7 @@ namespace Cordova.Controls
         private void cmdSave_Click(object sender, RoutedEventArgs e)
         {
             RadSaveFileDialog saveFileDialog = new RadSaveFileDialog();
-            saveFileDialog.InitialDirectory = Settings.Default.WorkingFolder; 
+            saveFileDialog.InitialDirectory = Properties.Settings.Default.WorkingFolder; 
             
             string fileName = controlName.Replace(" ", "_");
 
@@ -56,7 +56,7 @@ namespace Cordova.Controls
 
         private void cmdExecute_Click(object sender, RoutedEventArgs e)
         {
-            if (Settings.Default.WorkingFolder.IsNullOrEmpty() || !Directory.Exists(Settings.Default.WorkingFolder))
+            if (Properties.Settings.Default.WorkingFolder.IsNullOrEmpty() || !Directory.Exists(Properties.Settings.Default.WorkingFolder))
             {
                 MessageBox.Show("Working folder hasn't been configured properly. Please check the 'Folders' tab in 'General settings'.");
                 return;
@@ -70,19 +70,19 @@ namespace Cordova.Controls
             fileName = fileName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".cmd";
 
             //Write script into file 
-            File.WriteAllText(Settings.Default.WorkingFolder + "\\" + fileName, code);
+            File.WriteAllText(Properties.Settings.Default.WorkingFolder + "\\" + fileName, code);
 
             Process cmd = new Process();
             cmd.StartInfo.UseShellExecute = false;            
-            cmd.StartInfo.WorkingDirectory = Settings.Default.WorkingFolder;
-            cmd.StartInfo.FileName = Settings.Default.WorkingFolder + "\\" + fileName;
+            cmd.StartInfo.WorkingDirectory = Properties.Settings.Default.WorkingFolder;
+            cmd.StartInfo.FileName = Properties.Settings.Default.WorkingFolder + "\\" + fileName;
             cmd.StartInfo.RedirectStandardOutput = true;
 
             cmd.Start();
             cmd.StandardOutput.ReadToEnd();
             cmd.WaitForExit();
 
-            FileInfo fi = new FileInfo(Settings.Default.WorkingFolder + "\\" + fileName);
+            FileInfo fi = new FileInfo(Properties.Settings.Default.WorkingFolder + "\\" + fileName);
 
             fi.Delete();
         }

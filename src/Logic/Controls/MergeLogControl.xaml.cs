@@ -55,7 +55,7 @@ namespace Cordova.Controls
         {
             Mouse.OverrideCursor = Cursors.Wait;
             List<MergeLogView> mergeLogs;
-            List<MergeType> mergeTypes;
+            List<DB.MergeType> mergeTypes;
             List<Branch> branches;
 
             using (Entities context = new Entities())
@@ -136,7 +136,7 @@ namespace Cordova.Controls
 
                         RadPane pane = new RadPane();
                         pane.Header = "Pending changes";
-                        PendingChanges pendingChanges = new PendingChanges(mergeLog.TargetBranch, PendingChanges, pane, parentWindow.paneGroupB, parentWindow);
+                        Controls.PendingChanges pendingChanges = new Controls.PendingChanges(mergeLog.TargetBranch, PendingChanges, pane, parentWindow.paneGroupB, parentWindow);
                         pane.Content = pendingChanges;
                         parentWindow.paneGroupB.Items.Add(pane);                        
                         return;
