@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Collections.ObjectModel;
 using System.Windows;
+using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using log4net;
 using System.Data.Entity;
