@@ -6,6 +6,13 @@ namespace Cordova
         Normal = 1
     }
 
+    public enum ConflictResolutionTypes
+    {
+        KeepOrigin = 0,
+        KeepTarget = 1,
+        ThreeWayMerge = 2
+    }
+
     public enum ConflictType
     {
         Merge = 0,
@@ -31,7 +38,14 @@ namespace Cordova
         Discard = 2,
         Force = 3,
         Rollback = 4,
-        PendingChanges = 5
+        PendingChanges = 5,
+        EDataTransformationImport = 6
+    }
+
+    public enum MergeTools
+    {
+        BuiltIn = 0,
+        VisualStudioDiffTool = 1
     }
 
     public enum Privilege

@@ -27,7 +27,7 @@ namespace Cordova.Tests
         [Theory]
         [InlineData(HttpStatusCode.Forbidden, "")]
         [InlineData(HttpStatusCode.OK, "{}")]
-        public void RefusingServiceIsARefusal(HttpStatusCode answer, string body)
+        public async Task RefusingServiceIsARefusal(HttpStatusCode answer, string body)
         {
             using (HttpListener listener = new HttpListener())
             {
@@ -49,7 +49,7 @@ namespace Cordova.Tests
                 Assert.NotEqual(HttpStatusCode.OK, authentication.ValidateLicenseKey("ANY-KEY"));
                 Assert.Equal(answer, authentication.ReleaseLicenseKey());
                 Assert.Equal(answer, authentication.RequestTrial("someone@example.com"));
-                Assert.True(serving.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Same(serving, await Task.WhenAny(serving, Task.Delay(TimeSpan.FromSeconds(10))));
             }
         }
     }

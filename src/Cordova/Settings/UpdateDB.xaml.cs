@@ -25,7 +25,7 @@ namespace Cordova.Settings
                 updateDB = new UtilityClasses.UpdateDB();
                 this.dbUpdateType = dbUpdateType;
 
-                if(dbUpdateType == DBUpdateType.FullDBUpdate)
+                if(dbUpdateType == DBUpdateType.Full)
                 {
                     this.Title = "Full DB update";
                 }
@@ -49,7 +49,7 @@ namespace Cordova.Settings
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.WorkerReportsProgress = true;
 
-                if (dbUpdateType == DBUpdateType.FullDBUpdate)
+                if (dbUpdateType == DBUpdateType.Full)
                 {
                     worker.DoWork += FullDBUpdate;
                 }

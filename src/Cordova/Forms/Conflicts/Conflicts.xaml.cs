@@ -29,7 +29,7 @@ namespace Cordova.Forms.Conflicts
         private string GetConflictResolutionType(int mergeTypeId, int conflictResolutionTypeId)
         {
             string conflictResolutionType = "";
-            if (mergeTypeId == (int)MergeTypes.EDataTransformationImport) // E-data transformation import
+            if (mergeTypeId == (int)MergeType.EDataTransformationImport) // E-data transformation import
             {
                 switch (conflictResolutionTypeId)
                 {
@@ -102,7 +102,7 @@ namespace Cordova.Forms.Conflicts
             {
                 UMergeLogConflict uMergeLogConflict = (UMergeLogConflict)this.grdMain.SelectedItems[0];
 
-                if (Properties.Settings.Default.MergeTool == (int)MergeTools.Cordova)
+                if (Properties.Settings.Default.MergeTool == (int)MergeTools.VisualStudioDiffTool)
                 {
                     System.Diagnostics.Process pProcess = new System.Diagnostics.Process();
                     pProcess.StartInfo.UseShellExecute = false;

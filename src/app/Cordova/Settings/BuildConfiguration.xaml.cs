@@ -57,6 +57,7 @@ namespace Cordova.Settings
                 var col3 = dataGridView.AddTextCol("Metadata path", "MetadataPath");
                 col3.IsFilterable = false;
                 col3.IsReadOnly = true;
+                grdMain.Columns.Add(new BuildConfigurationOpenFolderDialogColumn());
             }
             catch (Exception ex)
             {
