@@ -14,7 +14,7 @@ namespace Cordova.UtilityClasses
             List<Model> modelList = new List<Model>();
             List<string> orderedOutList = new List<string>();
             // Get a list of all Models in Deployment -- PackageDirectory
-            DirectoryInfo PackageDirectory = new DirectoryInfo(Settings.Default.PackagesFolder);
+            DirectoryInfo PackageDirectory = new DirectoryInfo(Properties.Settings.Default.PackagesFolder);
             foreach (DirectoryInfo dir in PackageDirectory.GetDirectories())
             {
                 if (!standardModels.Contains(dir.Name))
@@ -55,7 +55,7 @@ namespace Cordova.UtilityClasses
             List<string> returnList = new List<string>();
             List<string> standardModels = GetStandardMSModels();
             // Get a list of all Models in Deployment -- PackageDirectory
-            DirectoryInfo PackageDirectory = new DirectoryInfo(Settings.Default.PackagesFolder);
+            DirectoryInfo PackageDirectory = new DirectoryInfo(Properties.Settings.Default.PackagesFolder);
             foreach (DirectoryInfo dir in PackageDirectory.GetDirectories())
             {
                 if (!standardModels.Contains(dir.Name))
@@ -320,7 +320,7 @@ namespace Cordova.UtilityClasses
             standardModels.Add("SCMCopilot");
 
             // Add models from PackageDirectory with a Descriptor from Microsoft.
-            DirectoryInfo PackageDirectory = new DirectoryInfo(Settings.Default.PackagesFolder);
+            DirectoryInfo PackageDirectory = new DirectoryInfo(Properties.Settings.Default.PackagesFolder);
             foreach (DirectoryInfo dir in PackageDirectory.GetDirectories())
             {
                 DirectoryInfo descriptorDir = new DirectoryInfo(dir.FullName + "\\Descriptor");

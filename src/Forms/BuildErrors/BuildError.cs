@@ -1,0 +1,9 @@
+namespace Cordova.Forms.BuildErrors
+{
+    public class BuildError
+    {
+        public string Model { get; set; }
+        public string Path { get; set; }
+        public string Message { get; set; }
+    }
+}
