@@ -39,12 +39,12 @@ namespace Cordova.CS
         {
             SqlConnectionStringBuilder sqlConnectionStringBuilder;
 
-            if (Settings.Default.SQLAuthentication == WindowsAuthentication.Windows) //if windows authentication
+            if (Properties.Settings.Default.SQLAuthentication == 0) //if windows authentication
             {
                 sqlConnectionStringBuilder = new SqlConnectionStringBuilder()
                 {
-                    DataSource = Settings.Default.SQLDatabaseServer,
-                    InitialCatalog = Settings.Default.SQLDatabase,
+                    DataSource = Properties.Settings.Default.SQLDatabaseServer,
+                    InitialCatalog = Properties.Settings.Default.SQLDatabase,
                     IntegratedSecurity = true
                 };
             }
@@ -52,10 +52,10 @@ namespace Cordova.CS
             {
                 sqlConnectionStringBuilder = new SqlConnectionStringBuilder()
                 {
-                    DataSource = Settings.Default.SQLDatabaseServer,
-                    InitialCatalog = Settings.Default.SQLDatabase,
-                    UserID = Settings.Default.SQLUsername,
-                    Password = StaticMethods.DecryptString(Settings.Default.SQLPassword)
+                    DataSource = Properties.Settings.Default.SQLDatabaseServer,
+                    InitialCatalog = Properties.Settings.Default.SQLDatabase,
+                    UserID = Properties.Settings.Default.SQLUsername,
+                    Password = StaticMethods.DecryptString(Properties.Settings.Default.SQLPassword)
                 };
             }
 
