@@ -4,6 +4,8 @@ using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Cordova.Tests
 {
     // The licence service's address comes from this assembly's App.config (LicenseServiceUrl, on this machine).
