@@ -65,6 +65,7 @@ namespace Cordova.UtilityClasses
             {
                 mergeLogId = AddMergeRecord(sourceBranchId, targetBranchId, sourceChangeset, batchId, mergeType);
                 AddConflicts(mergeLogId);
+                MergeLogConflicts = new List<MergeLogConflict>();
             }
             catch (Exception ex)
             {

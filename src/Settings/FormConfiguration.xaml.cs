@@ -49,6 +49,7 @@ namespace Cordova.Settings
                 if (context.Branches.FirstOrDefault() == null)
                 {
                     MessageBox.Show("No branches have been created, the add button has been disabled.", "Error");
+                    cmdNew.IsEnabled = false;
                 }
 
                 context.FormConfigurations.OrderBy(x => x.Order).Load();

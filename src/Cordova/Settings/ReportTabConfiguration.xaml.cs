@@ -260,7 +260,7 @@ namespace Cordova.Settings
                     e.IsValid = false;
                 }
 
-                if (reportTab.ReportTypeId == 1 && reportTab.TargetBranchId == 0)
+                if (reportTab.ReportTypeId == 1 && (reportTab.TargetBranchId == null || reportTab.TargetBranchId == 0))
                 {
                     GridViewCellValidationResult cell = new GridViewCellValidationResult();
                     cell.PropertyName = "TargetBranchId";

@@ -40,7 +40,7 @@ namespace Cordova.UtilityClasses
                 {
                     rc = context.ReportConfigurations.Where(x => x.ReportConfigId == reportConfigId).FirstOrDefault();
 
-                    foreach (ReportTab tab in context.ReportTabs.Where(x => x.ReportConfigId == (reportConfigId)).ToList())
+                    foreach (ReportTab tab in context.ReportTabs.Where(x => x.ReportConfigId == (reportConfigId)).OrderBy(x => x.Order).ToList())
                     {
                         if (tab.ReportTypeId == 0)
                         {

@@ -516,7 +516,7 @@ namespace Cordova.UtilityClasses
 
                 bool retry = true;
                 Workspace workspace = vcsWrapper.GetWorkspace();
-                if (workItemId != null)
+                if (workItemId > 0)
                 {
                     Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem = vcsWrapper.GetWorkItemStore().GetWorkItem((int)workItemId);
                     WorkItemCheckinInfo[] workItemCheckinInfo = new WorkItemCheckinInfo[1];
@@ -740,7 +740,7 @@ namespace Cordova.UtilityClasses
                 {
                     if (fileName.EndsWith(f_ufileType.FileTypeFind))
                     {
-                        retVal = f_ufileType.FileType;
+                        return f_ufileType.FileType;
                     }
                 }
                 else
@@ -749,7 +749,7 @@ namespace Cordova.UtilityClasses
                     {
                         if (filePath.Contains(f_ufileType.FileTypeFind))
                         {
-                            retVal = f_ufileType.FileType;
+                            return f_ufileType.FileType;
                         }
                     }
                 }

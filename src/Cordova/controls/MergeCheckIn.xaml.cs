@@ -178,7 +178,7 @@ namespace Cordova.Controls
                 {
                     mergeLogId = parentWindow.MergeLogTasks.saveMergeOperation(
                         sourceBranch.BranchId, targetBranch.BranchId,
-                        mergeCandidate.ChangesetId, batchId, MergeType.Merge);
+                        mergeCandidate.ChangesetId, batchId, mergeType);
 
                     if (mergeLogId > 0)
                     {
@@ -207,11 +207,11 @@ namespace Cordova.Controls
             else
             {
                 int checkInNumber;
-                checkInNumber = parentWindow.Tasks.CheckIn(targetBranch.Path, mergeCandidate.Comments,
+                checkInNumber = parentWindow.Tasks.CheckIn(targetBranch.Path, txtComment.Text,
                     mergeCandidate.WorkItemId);
 
                 parentWindow.MergeLogTasks.updateCheckInOperation(mergeLogId,
-                    checkInNumber, mergeCandidate.Comments, mergeCandidate.WorkItemId);
+                    checkInNumber, txtComment.Text, mergeCandidate.WorkItemId);
 
                 elementNum++;
                 GetNewMergeCandidate();
