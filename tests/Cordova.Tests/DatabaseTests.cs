@@ -100,14 +100,14 @@ namespace Cordova.Tests
         }
 
         [Fact]
-        public void SchemaScriptSplitsIntoStatementsAndHoldsTheConstraintApplySettingsReAdds()
+        public void SchemaScriptSplitsIntoGuardedStatementsAndHoldsTheConstraintApplySettingsReAdds()
         {
             string script = UtilityFunctions.ReadScript("0002DBSchemaCreation.txt");
             string[] statements = script.Split(new[] { "--Separator" }, StringSplitOptions.RemoveEmptyEntries);
 
-            // one statement each, as Settings.InitSettings runs them
+            // one statement each, as Settings.InitSettings runs them, each guarded so that it leaves an existing object alone
             Assert.Equal(Regex.Matches(script, "^(CREATE TABLE|EXEC|INSERT INTO) ", RegexOptions.Multiline).Count, statements.Length);
-            Assert.All(statements, s => Assert.Matches(@"^(--.*\s+)*(CREATE TABLE|EXEC|INSERT INTO) ", s.Trim()));
+            Assert.All(statements, s => Assert.Matches(@"^(--.*\s+)*IF (OBJECT_ID\(N'(\w+)'\) IS NULL\s+(CREATE TABLE|EXEC \(N'CREATE VIEW) \3 |NOT EXISTS \(SELECT \* FROM (\w+)\)\s+INSERT INTO \5 )", s.Trim()));
             Assert.Single(statements, s => s.Contains("CONSTRAINT FK_ReportTabs_ReportConfigId REFERENCES ReportConfiguration (ReportConfigId) ON DELETE CASCADE"));
             // tables that are emptied cannot be referenced (except ReportConfiguration: ApplySettings drops that key first)
             Assert.DoesNotMatch(@"REFERENCES (Branches|FormConfiguration|ReportTabs|BuildConfiguration|Changesets|WorkItems|WorkItemChangesets)\b", script);

@@ -299,7 +299,7 @@ namespace Cordova.Utility
                     importSettingsOptions.Branches = false;
                 if (branch.Path.Trim().IsNullOrEmpty())
                     importSettingsOptions.Branches = false;
-                else if (!parentWindow.Tasks.ValidateFolder(branch.Path.Trim()))
+                else if (!importSettingsOptions.AzureDevOpsSettings || versionControlServer.GetItems(branch.Path.Trim(), RecursionType.None).Items.Where(item => item.ItemType == ItemType.Folder).ToArray().Length == 0)
                     importSettingsOptions.Branches = false;
                 if (!branch.LocalPath.Trim().IsNullOrEmpty())
                 {

@@ -58,27 +58,10 @@ namespace Cordova.Settings
 
                 cboAuthentication.Items.Add("Windows Authentication");
                 cboAuthentication.Items.Add("SQL Server Authentication");
-                cboAuthentication.SelectedIndex = Properties.Settings.Default.SQLAuthentication;
-                txtDatabaseServer.Text = Properties.Settings.Default.SQLDatabaseServer;
-                txtDatabase.Text = Properties.Settings.Default.SQLDatabase;
-                txtUsername.Text = Properties.Settings.Default.SQLUsername;
-                txtPassword.Password = StaticMethods.DecryptString(Properties.Settings.Default.SQLPassword);
-
-                txtOrgURL.Text = Properties.Settings.Default.ADOOrgURL;
-                txtPersonalAccessToken.Password = StaticMethods.DecryptString(Properties.Settings.Default.ADOPersonalAccessToken);
-                txtProject.Text = Properties.Settings.Default.ADOProject;
-                txtWorkspace.Text = Properties.Settings.Default.Workspace;
-
-                txtWorkingFolder.Text = Properties.Settings.Default.WorkingFolder;
-                txtPackagesFolder.Text = Properties.Settings.Default.PackagesFolder;
-                txtBuildLogFolder.Text = Properties.Settings.Default.BuildLogFolder;
-                txtConflictsLogFolder.Text = Properties.Settings.Default.ConflictsLogFolder;
-                txtTFLocation.Text = Properties.Settings.Default.TFLocation;
-
                 cboMergeTool.Items.Add("Built in");
                 cboMergeTool.Items.Add("Visual Studio Diff Tool");
-                cboMergeTool.SelectedIndex = Properties.Settings.Default.MergeTool;
-                txtMergeToolLocation.Text = Properties.Settings.Default.MergeToolLocation;
+
+                FillSettings();
             }
             catch (Exception ex)
             {
@@ -86,6 +69,32 @@ namespace Cordova.Settings
                 MessageBox.Show(message, "Error");
                 logger.Error(message, ex);
             }
+        }
+
+        /// <summary>
+        /// Fills the boxes from the application settings
+        /// </summary>
+        private void FillSettings()
+        {
+            cboAuthentication.SelectedIndex = Properties.Settings.Default.SQLAuthentication;
+            txtDatabaseServer.Text = Properties.Settings.Default.SQLDatabaseServer;
+            txtDatabase.Text = Properties.Settings.Default.SQLDatabase;
+            txtUsername.Text = Properties.Settings.Default.SQLUsername;
+            txtPassword.Password = StaticMethods.DecryptString(Properties.Settings.Default.SQLPassword);
+
+            txtOrgURL.Text = Properties.Settings.Default.ADOOrgURL;
+            txtPersonalAccessToken.Password = StaticMethods.DecryptString(Properties.Settings.Default.ADOPersonalAccessToken);
+            txtProject.Text = Properties.Settings.Default.ADOProject;
+            txtWorkspace.Text = Properties.Settings.Default.Workspace;
+
+            txtWorkingFolder.Text = Properties.Settings.Default.WorkingFolder;
+            txtPackagesFolder.Text = Properties.Settings.Default.PackagesFolder;
+            txtBuildLogFolder.Text = Properties.Settings.Default.BuildLogFolder;
+            txtConflictsLogFolder.Text = Properties.Settings.Default.ConflictsLogFolder;
+            txtTFLocation.Text = Properties.Settings.Default.TFLocation;
+
+            cboMergeTool.SelectedIndex = Properties.Settings.Default.MergeTool;
+            txtMergeToolLocation.Text = Properties.Settings.Default.MergeToolLocation;
         }
 
         #endregion
@@ -447,6 +456,7 @@ namespace Cordova.Settings
             try
             {
                 settings.InitSettings();
+                FillSettings();
             }
             catch (Exception ex)
             {
@@ -475,6 +485,7 @@ namespace Cordova.Settings
             try
             {
                 parentWindow.LoadSettings();
+                FillSettings();
             }
             catch (Exception ex)
             {
