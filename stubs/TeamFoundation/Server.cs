@@ -157,7 +157,8 @@ namespace Microsoft.TeamFoundation.StandIn
             {
                 string path = op.Path ?? "";
                 if (op.Operation == Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Add && path == "/relations/-"
-                    && Property(op.Value, "rel") is string rel && Property(op.Value, "url") is string url)
+                    && Property(op.Value, "rel") is string rel && Property(op.Value, "url") is string url
+                    && (rel != "ArtifactLink" || !string.IsNullOrEmpty(Property(Value(op.Value, "attributes"), "name")))) // the service names an artifact link's type
                     relations.Add(new[] { rel, url });
                 else if (op.Operation == Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Remove && path.StartsWith("/relations/")
                     && int.TryParse(path.Substring(11), out int index) && index >= 0 && index < relations.Count)
@@ -168,8 +169,10 @@ namespace Microsoft.TeamFoundation.StandIn
             record.Relations = relations;
         }
 
-        static string Property(object value, string name) =>
-            value?.GetType().GetProperties().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))?.GetValue(value)?.ToString();
+        static string Property(object value, string name) => Value(value, name)?.ToString();
+
+        static object Value(object value, string name) =>
+            value?.GetType().GetProperties().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))?.GetValue(value);
 
         internal static Task<T> Async<T>(Func<T> work)
         {

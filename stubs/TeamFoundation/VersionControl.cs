@@ -11,8 +11,8 @@ using Microsoft.VisualStudio.Services.Common;
 
 namespace Microsoft.TeamFoundation.VersionControl.Common
 {
-    // This stand-in keeps no branch relations: every two paths may be merged, so Baseless and NoImplicitBaseless change
-    // nothing; ForceMerge merges again what the merge history says is merged already.
+    // This stand-in keeps no branch relations: every two paths may be merged, so NoImplicitBaseless changes nothing and
+    // Baseless only makes a merge's conflicts baseless; ForceMerge merges again what the merge history says is merged already.
     [Flags] public enum MergeOptionsEx { None = 0, ForceMerge = 1, Baseless = 2, NoImplicitBaseless = 4 }
 }
 
@@ -139,7 +139,9 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public string TargetLocalItem { get; }
         public Resolution Resolution { get; set; }
         public string MergedFileName { get; set; } // with AcceptMerge: the file holding the merged content (else the server merges)
-        public void DownloadBaseFile(string localFileName) => File.WriteAllBytes(localFileName, Base ?? new byte[0]);
+        public bool IsBaseless { get; internal set; } // a conflict of a baseless merge: it has no base version
+        public void DownloadBaseFile(string localFileName) =>
+            File.WriteAllBytes(localFileName, IsBaseless ? throw new InvalidOperationException("The conflict on " + ServerItem + " has no base version.") : Base ?? new byte[0]);
         public void DownloadTheirFile(string localFileName) => File.WriteAllBytes(localFileName, Theirs ?? new byte[0]);
         public void DownloadYourFile(string localFileName) => File.WriteAllBytes(localFileName, File.Exists(TargetLocalItem) ? File.ReadAllBytes(TargetLocalItem) : new byte[0]);
     }
@@ -324,7 +326,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                 if (pending.TryGetValue(item, out var existing))
                 {
                     if (change.Value.Item2.All(existing.Merged.Contains)) continue;
-                    conflicts.Add(new Conflict(this, item, server.Content(item, server.Tip), change.Value.Item1, change.Value.Item2, 0));
+                    conflicts.Add(new Conflict(this, item, server.Content(item, server.Tip), change.Value.Item1, change.Value.Item2, 0) { IsBaseless = (mergeOptions & MergeOptionsEx.Baseless) != 0 });
                     conflicted++;
                     continue;
                 }

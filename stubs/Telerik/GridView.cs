@@ -178,8 +178,8 @@ namespace Telerik.Windows.Controls
         protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem) => GenerateElement(cell, dataItem);
     }
 
-    /// <summary>Column bound to DataMemberBinding's path: text to show, a text box to edit.</summary>
-    public class GridViewDataColumn : GridViewColumn
+    /// <summary>Column bound to DataMemberBinding's path: each cell is what CreateElement makes.</summary>
+    public abstract class GridViewBoundColumnBase : GridViewColumn
     {
         Binding binding;
 
@@ -196,18 +196,7 @@ namespace Telerik.Windows.Controls
             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
         };
 
-        protected virtual FrameworkElement CreateElement(bool editing)
-        {
-            if (!editing)
-            {
-                var text = new TextBlock { Margin = new Thickness(2, 0, 2, 0) };
-                text.SetBinding(TextBlock.TextProperty, Bind(false));
-                return text;
-            }
-            var box = new TextBox();
-            box.SetBinding(TextBox.TextProperty, Bind(true));
-            return box;
-        }
+        protected abstract FrameworkElement CreateElement(bool editing);
 
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem) => CreateElement(false);
         protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem) => CreateElement(true);
@@ -220,8 +209,25 @@ namespace Telerik.Windows.Controls
         }
     }
 
+    /// <summary>Bound column: text to show, a text box to edit.</summary>
+    public class GridViewDataColumn : GridViewBoundColumnBase
+    {
+        protected override FrameworkElement CreateElement(bool editing)
+        {
+            if (!editing)
+            {
+                var text = new TextBlock { Margin = new Thickness(2, 0, 2, 0) };
+                text.SetBinding(TextBlock.TextProperty, Bind(false));
+                return text;
+            }
+            var box = new TextBox();
+            box.SetBinding(TextBox.TextProperty, Bind(true));
+            return box;
+        }
+    }
+
     /// <summary>Column whose bound value is the SelectedValueMemberPath of one of ItemsSource, shown by DisplayMemberPath.</summary>
-    public class GridViewComboBoxColumn : GridViewDataColumn
+    public class GridViewComboBoxColumn : GridViewBoundColumnBase
     {
         public IEnumerable ItemsSource { get; set; }
         public string DisplayMemberPath { get; set; }
@@ -243,7 +249,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>Column of check boxes; with AutoSelectOnEdit the click that starts the edit toggles the value.</summary>
-    public class GridViewCheckBoxColumn : GridViewDataColumn
+    public class GridViewCheckBoxColumn : GridViewBoundColumnBase
     {
         /// <summary>Kept for the callers: DataGrid starts an edit on a click in the current cell (CurrentCellClick).</summary>
         public GridViewEditTriggers EditTriggers { get; set; }

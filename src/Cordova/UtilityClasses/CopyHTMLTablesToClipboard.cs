@@ -36,7 +36,7 @@ namespace Cordova.UtilityClasses
         {
             try
             {
-                List<GridViewDataColumn> columns = grid.Columns.OfType<GridViewDataColumn>().Where(c => c.IsVisible && c.DataMemberBinding != null).ToList();
+                List<GridViewBoundColumnBase> columns = grid.Columns.OfType<GridViewBoundColumnBase>().Where(c => c.IsVisible && c.DataMemberBinding != null).ToList();
                 List<object> rows = grid.Items.Cast<object>().Where(r => grid.SelectedItems.Count == 0 || grid.SelectedItems.Contains(r)).ToList();
 
                 List<string[]> table = new List<string[]> { columns.Select(c => Convert.ToString(c.Header)).ToArray() };

@@ -274,7 +274,7 @@ namespace Cordova.UtilityClasses
                 JsonPatchOperation jsonPatchOperation = new JsonPatchOperation();
                 jsonPatchOperation.Operation = Operation.Add;
                 jsonPatchOperation.Path = "/relations/-";
-                jsonPatchOperation.Value = new { rel = "ArtifactLink", url = "vstfs:///VersionControl/Changeset/" + changesetId, attributes = new { comment = "Fixed in Changeset" } };
+                jsonPatchOperation.Value = new { rel = "ArtifactLink", url = "vstfs:///VersionControl/Changeset/" + changesetId, attributes = new { name = "Fixed in Changeset" } };
 
                 jsonPatchDocument.Add(jsonPatchOperation);
 

@@ -41,7 +41,7 @@ namespace Cordova.UtilityClasses
                 int lastChangesetId;
                 using (Entities db = new Entities())
                 {
-                    lastChangesetId = db.Changesets.Max(x => (int?)x.ChangesetId) ?? 0;
+                    lastChangesetId = db.Changesets.Where(x => x.Author != "TBD").Max(x => (int?)x.ChangesetId) ?? 0;
                 }
                 UpdateChangesets(lastChangesetId, sender as BackgroundWorker);
             }
@@ -66,7 +66,14 @@ namespace Cordova.UtilityClasses
             {
                 using (Entities db = new Entities())
                 {
-                    db.Changesets.Add(new DB.Changeset { ChangesetId = changeset.ChangesetId, Comments = changeset.Comment, Author = changeset.Owner, CreatedDateTime = changeset.CreationDate });
+                    DB.Changeset dbChangeset = db.Changesets.Find(changeset.ChangesetId);
+                    if (dbChangeset == null)
+                    {
+                        dbChangeset = db.Changesets.Add(new DB.Changeset { ChangesetId = changeset.ChangesetId });
+                    }
+                    dbChangeset.Comments = changeset.Comment;
+                    dbChangeset.Author = changeset.Owner;
+                    dbChangeset.CreatedDateTime = changeset.CreationDate;
                     foreach (var workItem in changeset.WorkItems)
                     {
                         int workItemId = workItem.Id, changesetId = changeset.ChangesetId;

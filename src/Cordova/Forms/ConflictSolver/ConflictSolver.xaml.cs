@@ -59,7 +59,10 @@ namespace Cordova.Forms.ConflictSolver
                 };
                 conflict.DownloadTheirFile(tmpFiles.sourceSeverFile);
                 conflict.DownloadYourFile(tmpFiles.targetLocalFile);
-                conflict.DownloadBaseFile(tmpFiles.baseFile);
+                if (!conflict.IsBaseless)
+                    conflict.DownloadBaseFile(tmpFiles.baseFile);
+                else
+                    File.WriteAllText(tmpFiles.baseFile, "");
                 Mouse.OverrideCursor = null;
                 if (resolution == Resolution.AcceptMerge && Properties.Settings.Default.MergeTool == (int)MergeTools.VisualStudioDiffTool)
                 {
