@@ -13,7 +13,7 @@ namespace Cordova.UtilityClasses
     public class MergeLogTasks
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType); 
-        public List<MergeLogConflict> MergeLogConflicts;
+        public List<MergeLogConflict> MergeLogConflicts = new List<MergeLogConflict>();
         
         /// <summary>
         /// Gets/creates a batchId for the mergelog

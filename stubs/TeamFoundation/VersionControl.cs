@@ -12,8 +12,9 @@ using Microsoft.VisualStudio.Services.Common;
 namespace Microsoft.TeamFoundation.VersionControl.Common
 {
     // This stand-in keeps no branch relations: every two paths may be merged, so NoImplicitBaseless changes nothing and
-    // Baseless only makes a merge's conflicts baseless; ForceMerge merges again what the merge history says is merged already.
-    [Flags] public enum MergeOptionsEx { None = 0, ForceMerge = 1, Baseless = 2, NoImplicitBaseless = 4 }
+    // Baseless only makes a merge's conflicts baseless; ForceMerge merges again what the merge history says is merged already;
+    // AlwaysAcceptMine (a discard) pends the items with the target's own content, still carrying the merged changesets.
+    [Flags] public enum MergeOptionsEx { None = 0, ForceMerge = 1, Baseless = 2, NoImplicitBaseless = 4, AlwaysAcceptMine = 8 }
 }
 
 namespace Microsoft.TeamFoundation.Framework.Client
@@ -331,7 +332,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                     continue;
                 }
                 if (change.Value.Item1 == null && server.Content(item, server.Tip) == null) continue;
-                Pend(item, change.Value.Item1, change.Value.Item2);
+                Pend(item, (mergeOptions & MergeOptionsEx.AlwaysAcceptMine) != 0 ? server.Content(item, server.Tip) : change.Value.Item1, change.Value.Item2);
             }
             return new GetStatus(conflicted, 0);
         }

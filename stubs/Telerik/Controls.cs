@@ -1,5 +1,5 @@
 // Stands in for Telerik UI for WPF (Telerik.Windows.Controls): the buttons, tool bar, progress bar,
-// tabbed panes, tree view, file/folder dialogs, syntax editor and spreadsheet view that Cordova uses,
+// docking with split containers of tabbed panes, tree view, file/folder dialogs, syntax editor and spreadsheet view that Cordova uses,
 // each a plain control on WPF's own (or the framework's dialogs).
 using System;
 using System.Collections.Generic;
@@ -42,6 +42,51 @@ namespace Telerik.Windows.Controls
     public class RadToolBar : ToolBar { }
 
     public class RadProgressBar : ProgressBar { }
+
+    /// <summary>Hosts the split containers of pane groups (this stand-in has no document host).</summary>
+    public class RadDocking : ContentControl
+    {
+        public bool HasDocumentHost { get; set; }
+    }
+
+    /// <summary>Lays its pane groups out side by side (or one above the other), with a bar between each two to resize them.</summary>
+    public class RadSplitContainer : Grid
+    {
+        public Orientation Orientation { get; set; }
+
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            var parts = Children.OfType<UIElement>().ToList();
+            for (int i = 0; i < parts.Count; i++)
+            {
+                if (i > 0)
+                {
+                    var bar = new GridSplitter { ResizeBehavior = GridResizeBehavior.PreviousAndNext,
+                        HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
+                    bar.SetValue(Orientation == Orientation.Horizontal ? WidthProperty : HeightProperty, 5.0);
+                    Place(bar, GridLength.Auto);
+                }
+                Place(parts[i], new GridLength(1, GridUnitType.Star));
+            }
+        }
+
+        void Place(UIElement element, GridLength size)
+        {
+            if (Orientation == Orientation.Horizontal)
+            {
+                ColumnDefinitions.Add(new ColumnDefinition { Width = size });
+                SetColumn(element, ColumnDefinitions.Count - 1);
+            }
+            else
+            {
+                RowDefinitions.Add(new RowDefinition { Height = size });
+                SetRow(element, RowDefinitions.Count - 1);
+            }
+            if (!Children.Contains(element))
+                Children.Add(element);
+        }
+    }
 
     /// <summary>A group of panes shown as tabs; a pane added comes to the front.</summary>
     public class RadPaneGroup : TabControl

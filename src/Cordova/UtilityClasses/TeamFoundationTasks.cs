@@ -396,7 +396,7 @@ namespace Cordova.UtilityClasses
 
         public bool MergeDiscard(Branch sourceBranch, Branch targetBranch, int changesetIdStart, int changesetIdEnd)
         {
-            MergeOptionsEx mergeOptions = MergeOptionsEx.NoImplicitBaseless;
+            MergeOptionsEx mergeOptions = MergeOptionsEx.AlwaysAcceptMine;
             return Merge(sourceBranch, targetBranch, changesetIdStart, changesetIdEnd, mergeOptions);
         }
 

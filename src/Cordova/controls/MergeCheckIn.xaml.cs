@@ -153,7 +153,7 @@ namespace Cordova.Controls
                         break;
                     
                     case MergeType.Discard:
-                        mergeOptionsEx = MergeOptionsEx.NoImplicitBaseless;
+                        mergeOptionsEx = MergeOptionsEx.AlwaysAcceptMine;
                         break;
                 }
 

@@ -106,6 +106,7 @@ namespace Cordova.Settings
             try
             {
                 UpdateSettings();
+                parentWindow.InitMainObjects();
 
                 Close();
             }
