@@ -195,9 +195,11 @@ namespace Cordova.UtilityClasses
                 {
                     conn.Open();
 
-                    using (SqlCommand cmd = new SqlCommand(sb.ToString(), conn))
+                    using (SqlTransaction tran = conn.BeginTransaction())
+                    using (SqlCommand cmd = new SqlCommand(sb.ToString(), conn, tran))
                     {
                         cmd.ExecuteNonQuery();
+                        tran.Commit();
                     }
                     conn.Close();
                 }
@@ -381,9 +383,10 @@ namespace Cordova.UtilityClasses
         }
         public void SaveSettings(string filePathName)
         {
+            System.Xml.XmlWriter writer = null;
             try
             {
-                System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(filePathName);
+                writer = System.Xml.XmlWriter.Create(filePathName);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("CordovaSettings");
                 writer.WriteElementString("Version", "1.0");
@@ -494,6 +497,10 @@ namespace Cordova.UtilityClasses
                 string strErrMsg = String.Format("{0} InnerException: {1}", ex.Message, ex.InnerException != null ? ex.InnerException.Message : "");
                 MessageBox.Show(strErrMsg, "Error");
                 logger.Error(strErrMsg, ex);
+            }
+            finally
+            {
+                writer?.Dispose();
             }
         }
         public void InitSettings() 

@@ -95,6 +95,8 @@ namespace Cordova.Settings
             {
                 Save();
                 mainForm.RefreshFormsMenuStrip();
+                sourceBranchContext?.Dispose();
+                targetBranchContext?.Dispose();
             }
             catch (Exception ex)
             {
@@ -137,7 +139,9 @@ namespace Cordova.Settings
                             ve.PropertyName, ve.ErrorMessage);
                     }
                 }
-                throw;
+                string stMsg = $"{ex.Message} InnerException: {(ex.InnerException != null ? ex.InnerException.Message : "")}";
+                MessageBox.Show(stMsg, "Error");
+                logger.Error(stMsg, ex);
             }
             catch (Exception ex)
             {
@@ -175,6 +179,7 @@ namespace Cordova.Settings
                 // Deleate elements from collection
                 foreach (DB.FormConfiguration formConfiguration in colRemove)
                     ((ObservableCollection<DB.FormConfiguration>)grdMain.ItemsSource).Remove(formConfiguration);
+                context.SaveChanges();
 
                 ReOrderTable();
             }
@@ -190,6 +195,7 @@ namespace Cordova.Settings
         {
             try
             {
+                context.Dispose();
                 context = new Entities();
                 context.FormConfigurations.OrderBy(x => x.Order).Load();
                 int i = 0;
@@ -199,6 +205,7 @@ namespace Cordova.Settings
                     frmConfig.Order = i;
                 }
                 context.SaveChanges();
+                context.Dispose();
                 context = new Entities();
                 context.FormConfigurations.OrderBy(x => x.Order).Load();
                 grdMain.ItemsSource = context.FormConfigurations.Local;
@@ -286,6 +293,7 @@ namespace Cordova.Settings
                     frmConfig = grdMain.Items[i - 1] as DB.FormConfiguration;
                     frmConfig.Order = frmConfig.Order + 1;
                     context.SaveChanges();
+                    context.Dispose();
                     context = new Entities();
                     context.FormConfigurations.OrderBy(x => x.Order).Load();
                     grdMain.ItemsSource = context.FormConfigurations.Local;
@@ -312,6 +320,7 @@ namespace Cordova.Settings
                     frmConfig = grdMain.Items[i + 1] as DB.FormConfiguration;
                     frmConfig.Order = frmConfig.Order - 1;
                     context.SaveChanges();
+                    context.Dispose();
                     context = new Entities();
                     context.FormConfigurations.OrderBy(x => x.Order).Load();
                     grdMain.ItemsSource = context.FormConfigurations.Local;

@@ -83,6 +83,17 @@ namespace Cordova.Settings
         }
 
         /// <summary>
+        /// Event: Window_Closed
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            sourceBranchContext?.Dispose();
+            targetBranchContext?.Dispose();
+        }
+
+        /// <summary>
         /// Event: cmdNew_Click
         /// </summary>
         /// <param name="sender"></param>
@@ -124,6 +135,7 @@ namespace Cordova.Settings
                 {
                     ((ObservableCollection<ReportTab>)grdMain.ItemsSource).Remove(tab);
                 }
+                context.SaveChanges();
 
                 ReOrderTable();
             }
@@ -142,6 +154,7 @@ namespace Cordova.Settings
         {
             try
             {
+                context.Dispose();
                 context = new Entities();
                 context.ReportTabs.Where(x => x.ReportConfigId == reportConfigId).OrderBy(x => x.Order).Load();
 
@@ -153,6 +166,7 @@ namespace Cordova.Settings
                 }
                 context.SaveChanges();
 
+                context.Dispose();
                 context = new Entities();
                 context.ReportTabs.Where(x => x.ReportConfigId == reportConfigId).OrderBy(x => x.Order).Load();
 
@@ -238,7 +252,7 @@ namespace Cordova.Settings
         {
             try
             {
-                if (e.EditOperationType == GridViewEditOperationType.Edit) return;
+                if (e.EditOperationType == GridViewEditOperationType.Delete) return;
 
                 ReportTab reportTab = e.Row.DataContext as ReportTab;
 
@@ -292,6 +306,7 @@ namespace Cordova.Settings
 
                     context.SaveChanges();
 
+                    context.Dispose();
                     context = new Entities();
                     context.ReportTabs.Where(x => x.ReportConfigId == reportConfigId).OrderBy(x => x.Order).Load();
                     grdMain.ItemsSource = context.ReportTabs.Local;
@@ -321,6 +336,7 @@ namespace Cordova.Settings
 
                     context.SaveChanges();
 
+                    context.Dispose();
                     context = new Entities();
                     context.ReportTabs.Where(x => x.ReportConfigId == reportConfigId).OrderBy(x => x.Order).Load();
                     grdMain.ItemsSource = context.ReportTabs.Local;

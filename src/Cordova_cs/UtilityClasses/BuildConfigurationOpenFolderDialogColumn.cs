@@ -26,7 +26,7 @@ namespace Cordova.Settings
             folderDialog.FileName = item.MetadataPath;
             folderDialog.ShowDialog();
 
-            if (folderDialog.DialogResult == true && item.BuildConfigId != 0)
+            if (folderDialog.DialogResult == true)
             {
                 item.MetadataPath = folderDialog.FileName;
                 grid.Rebind();

@@ -102,6 +102,7 @@ namespace Cordova.Settings
             }
             catch (Exception ex)
             {
+                Mouse.OverrideCursor = null;
                 var Message = string.Format("{0} InnerException: {1}", ex.Message, (ex.InnerException != null ? ex.InnerException.Message : ""));
                 MessageBox.Show(Message, "Error");
                 logger.Error(Message, ex);

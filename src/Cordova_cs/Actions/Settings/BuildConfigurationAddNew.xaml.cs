@@ -68,6 +68,11 @@ namespace Cordova.Settings
             }
         }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            branchContext?.Dispose();
+        }
+
         private void cmdOK_Click(object sender, RoutedEventArgs e)
         {
             try

@@ -215,7 +215,7 @@ namespace Cordova.Settings
         {
             try
             {
-                Branch branch = (grdMain.CurrentCell.DataContext as Branch);
+                Branch branch = (grdMain.CurrentCell?.DataContext as Branch);
                 if (branch != null)
                 {
                     BranchesAddNew branchesAddNew = new BranchesAddNew(branch, parentWindow);

@@ -88,7 +88,7 @@ namespace Cordova.Settings
         {
             try
             {
-                BuildConfigurationDB buildConfigurationDB = (grdMain.CurrentCell.DataContext as BuildConfigurationDB);
+                BuildConfigurationDB buildConfigurationDB = (grdMain.CurrentCell?.DataContext as BuildConfigurationDB);
                 if (buildConfigurationDB != null)
                 {
                     BuildConfigurationAddNew buildConfigurationAddNew = new BuildConfigurationAddNew(buildConfigurationDB);
@@ -121,11 +121,13 @@ namespace Cordova.Settings
             {
                 ((ObservableCollection<BuildConfigurationDB>)grdMain.ItemsSource).Remove(buildConfigurationDB);                
             }
+            context.SaveChanges();
             ReOrderTable();
         }
 
         private void ReOrderTable()
         {
+            context.Dispose();
             context = new Entities();
             context.BuildConfigurations.OrderBy(x => x.Order).Load();
 
@@ -137,6 +139,7 @@ namespace Cordova.Settings
             }
             context.SaveChanges();
 
+            context.Dispose();
             context = new Entities();
             context.BuildConfigurations.OrderBy(x => x.Order).Load();
             grdMain.ItemsSource = context.BuildConfigurations.Local;
@@ -183,6 +186,7 @@ namespace Cordova.Settings
             // Don't ask for saving, we risk adding an invalid row that will create error later.
             Save();
             mainForm.RefreshBuildMenuStrip();
+            branchContext?.Dispose();
         }
 
         private void grdMain_DataLoaded(object sender, EventArgs e)
@@ -232,6 +236,7 @@ namespace Cordova.Settings
                 prevItemDB.Order++;
                 context.SaveChanges();
 
+                context.Dispose();
                 context = new Entities();
                 context.BuildConfigurations.OrderBy(x => x.Order).Load();
                 grdMain.ItemsSource = context.BuildConfigurations.Local;
@@ -252,6 +257,7 @@ namespace Cordova.Settings
                 nextItemDB.Order--;
                 context.SaveChanges();
 
+                context.Dispose();
                 context = new Entities();
                 context.BuildConfigurations.OrderBy(x => x.Order).Load();
                 grdMain.ItemsSource = context.BuildConfigurations.Local;

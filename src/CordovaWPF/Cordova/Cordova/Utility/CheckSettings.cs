@@ -299,8 +299,18 @@ namespace Cordova.Utility
                     importSettingsOptions.Branches = false;
                 if (branch.Path.Trim().IsNullOrEmpty())
                     importSettingsOptions.Branches = false;
-                else if (!importSettingsOptions.AzureDevOpsSettings || versionControlServer.GetItems(branch.Path.Trim(), RecursionType.None).Items.Where(item => item.ItemType == ItemType.Folder).ToArray().Length == 0)
-                    importSettingsOptions.Branches = false;
+                else
+                {
+                    try
+                    {
+                        if (!importSettingsOptions.AzureDevOpsSettings || versionControlServer.GetItems(branch.Path.Trim(), RecursionType.None).Items.Where(item => item.ItemType == ItemType.Folder).ToArray().Length == 0)
+                            importSettingsOptions.Branches = false;
+                    }
+                    catch (Exception)
+                    {
+                        importSettingsOptions.Branches = false;
+                    }
+                }
                 if (!branch.LocalPath.Trim().IsNullOrEmpty())
                 {
                     DirectoryInfo dir = new DirectoryInfo(branch.LocalPath.Trim());

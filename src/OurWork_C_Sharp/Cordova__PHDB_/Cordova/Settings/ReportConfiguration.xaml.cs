@@ -150,6 +150,7 @@ namespace Cordova.Settings
                 {
                     ((ObservableCollection<Cordova.DB.ReportConfiguration>)grdMain.ItemsSource).Remove(pl);
                 }
+                context.SaveChanges();
                 ReOrderTable();
             }
             catch(Exception ex)
@@ -164,6 +165,7 @@ namespace Cordova.Settings
 		{
             try
             {
+                context.Dispose();
                 context = new Entities();
                 context.ReportConfigurations.OrderBy(x => x.Order).Load();
 
@@ -176,6 +178,7 @@ namespace Cordova.Settings
                 }
                 context.SaveChanges();
 
+                context.Dispose();
                 context = new Entities();
                 context.ReportConfigurations.OrderBy(x => x.Order).Load();
                 grdMain.ItemsSource = context.ReportConfigurations.Local;
@@ -247,6 +250,7 @@ namespace Cordova.Settings
                     rc.Order += 1;
                     context.SaveChanges();
 
+                    context.Dispose();
                     context = new Entities();
                     context.ReportConfigurations.OrderBy(x => x.Order).Load();
                     grdMain.ItemsSource = context.ReportConfigurations.Local;
@@ -275,6 +279,7 @@ namespace Cordova.Settings
                     rc.Order -= 1;
                     context.SaveChanges();
 
+                    context.Dispose();
                     context = new Entities();
                     context.ReportConfigurations.OrderBy(x => x.Order).Load();
                     grdMain.ItemsSource = context.ReportConfigurations.Local;

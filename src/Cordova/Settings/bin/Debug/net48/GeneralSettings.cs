@@ -105,7 +105,8 @@ namespace Cordova.Settings
         {
             try
             {
-                UpdateSettings();
+                if (!UpdateSettings())
+                    return;
                 parentWindow.InitMainObjects();
 
                 Close();
@@ -156,7 +157,7 @@ namespace Cordova.Settings
 
         #region << Update Settings >>
 
-        private void UpdateSettings()
+        private bool UpdateSettings()
         {
             try
             {
@@ -181,13 +182,14 @@ namespace Cordova.Settings
                 Properties.Settings.Default.MergeToolLocation = txtMergeToolLocation.Text;
 
                 Properties.Settings.Default.Save();
-
+                return true;
             }
             catch (Exception ex)
             {
                 var message = string.Format("{0} InnerException: {1}", ex.Message, (ex.InnerException != null ? ex.InnerException.Message : ""));
                 MessageBox.Show(message, "Error");
                 logger.Error(message, ex);
+                return false;
             }
         }
 
@@ -231,6 +233,7 @@ namespace Cordova.Settings
             }
             catch (Exception ex)
             {
+                Mouse.OverrideCursor = null;
                 var message = string.Format("{0} InnerException: {1}", ex.Message, (ex.InnerException != null ? ex.InnerException.Message : ""));
                 MessageBox.Show(message, "Error");
                 logger.Error(message, ex);
