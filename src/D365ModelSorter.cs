@@ -61,7 +61,7 @@ namespace Cordova.UtilityClasses
                 if (!standardModels.Contains(dir.Name))
                 {
                     FileInfo fInfo = new FileInfo(dir.FullName + "\\Descriptor\\" + dir.Name + ".xml");
-                    if (fInfo.Exists)
+                    if (fInfo.Exists && new DirectoryInfo(dir.FullName + "\\Descriptor").GetFiles("*.xml").Length == 1) // as GetCustomizedModels: only 1 descriptor
                     {
                         returnList.Add(dir.Name);
                     }

@@ -105,6 +105,8 @@ namespace Cordova.UtilityClasses
             #region Create File Nodes
             foreach (PendingChange pc in pendingChanges)
             {
+                if (pc.ItemType == ItemType.Folder)
+                    continue;
                 RadTreeViewItem fileNodeItem = new RadTreeViewItem();
                 string fileName = GetFileBackSlash(pc.LocalItem);
                 string folderName = GetFolderBackSlash(pc.LocalItem);

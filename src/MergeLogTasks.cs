@@ -65,13 +65,16 @@ namespace Cordova.UtilityClasses
             {
                 mergeLogId = AddMergeRecord(sourceBranchId, targetBranchId, sourceChangeset, batchId, mergeType);
                 AddConflicts(mergeLogId);
-                MergeLogConflicts = new List<MergeLogConflict>();
             }
             catch (Exception ex)
             {
                 string errMessage = string.Format("{0} InnerException: {1}", ex.Message, ex.InnerException != null ? ex.InnerException.Message : "");
                 MessageBox.Show(errMessage, "Error");
                 logger.Error(errMessage, ex);
+            }
+            finally
+            {
+                MergeLogConflicts = new List<MergeLogConflict>();
             }
             return mergeLogId;
         }
@@ -88,22 +91,24 @@ namespace Cordova.UtilityClasses
         /// <returns></returns>
         public int AddMergeRecord(int sourceBranchId, int targetBranchId, int sourceChangeset, int batchId, MergeType mergeType)
         {
-            Entities ctx = new Entities();
-            DB.MergeLog mergeLog = new DB.MergeLog();
-            mergeLog.CreatedDateTime = DateTime.Now;
-            mergeLog.SourceBranchId = sourceBranchId;
-            mergeLog.TargetBranchId = targetBranchId;
-            mergeLog.SourceChangeset = sourceChangeset;
-            mergeLog.BatchId = batchId;
-            if (MergeLogConflicts.Count > 0)
+            using (Entities ctx = new Entities())
             {
-                mergeLog.Conflicts = true;
+                DB.MergeLog mergeLog = new DB.MergeLog();
+                mergeLog.CreatedDateTime = DateTime.Now;
+                mergeLog.SourceBranchId = sourceBranchId;
+                mergeLog.TargetBranchId = targetBranchId;
+                mergeLog.SourceChangeset = sourceChangeset;
+                mergeLog.BatchId = batchId;
+                if (MergeLogConflicts.Count > 0)
+                {
+                    mergeLog.Conflicts = true;
+                }
+                mergeLog.Merged = true;
+                mergeLog.MergeTypeId = Convert.ToInt32(mergeType);
+                ctx.MergeLogs.Add(mergeLog);
+                ctx.SaveChanges();
+                return mergeLog.MergeLogId;
             }
-            mergeLog.Merged = true;
-            mergeLog.MergeTypeId = Convert.ToInt32(mergeType);
-            ctx.MergeLogs.Add(mergeLog);
-            ctx.SaveChanges();
-            return mergeLog.MergeLogId;
         }
 
         /// <summary>
@@ -113,13 +118,15 @@ namespace Cordova.UtilityClasses
         /// <param name="mergeLogId"></param>
         public void AddConflicts(int mergeLogId)
         {
-            Entities ctx = new Entities();
-            foreach (MergeLogConflict mlc in this.MergeLogConflicts)
+            using (Entities ctx = new Entities())
             {
-                mlc.MergeLogId = mergeLogId;
-                ctx.MergeLogConflicts.Add(mlc);
+                foreach (MergeLogConflict mlc in this.MergeLogConflicts)
+                {
+                    mlc.MergeLogId = mergeLogId;
+                    ctx.MergeLogConflicts.Add(mlc);
+                }
+                ctx.SaveChanges();
             }
-            ctx.SaveChanges();
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace Cordova.UtilityClasses
             }
             catch (Exception ex) 
             {
+                logger.Error(ex.Message, ex);
                 MessageBox.Show("Couldn't connect to the version control server. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'");
             }
         }
@@ -43,6 +44,11 @@ namespace Cordova.UtilityClasses
         }
         public Workspace GetWorkspace() 
         {
+            if (versionControlServer == null)
+            {
+                MessageBox.Show("Couldn't connect to the version control server. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'");
+                return null;
+            }
             if (Properties.Settings.Default.Workspace.IsNullOrEmpty()) 
             {
                 MessageBox.Show("Workspace hasn't been configured correctly. Please check the 'Workspace' setting in the 'Azure DevOps' tab in 'General settings'");

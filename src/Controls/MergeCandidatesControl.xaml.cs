@@ -437,7 +437,7 @@ namespace Cordova.Controls
 
                         foreach (UHistory i in uSelectedHistories)
                         {
-                            if (parentWindow.Tasks.Merge(sourceBranch, targetBranch, i.ChangesetId, i.ChangesetId, MergeOptionsEx.None))
+                            if (parentWindow.Tasks.Merge(sourceBranch, targetBranch, i.ChangesetId, i.ChangesetId, baseless ? MergeOptionsEx.Baseless : MergeOptionsEx.None))
                             {
                                 string checkinComment = i.Comments;
                                 int checkinChangesetId = parentWindow.Tasks.CheckIn(targetBranch.Path, checkinComment, i.WorkItemId);

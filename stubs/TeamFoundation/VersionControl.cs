@@ -123,6 +123,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         internal readonly string ServerItem;
         internal readonly HashSet<int> Merged = new HashSet<int>(); // source changesets whose merge this change carries
         public string LocalItem { get; }
+        public ItemType ItemType => Directory.Exists(LocalItem) ? ItemType.Folder : ItemType.File;
     }
 
     public class Conflict

@@ -43,6 +43,16 @@ namespace Cordova.Tests
         }
 
         [Fact]
+        public void DependencyOnPackageWithSeveralModelsIsLeftOut()
+        {
+            AddModel("CustAlpha", "Fabrikam", "CustMulti");
+            AddModel("CustMulti", "Fabrikam");
+            File.WriteAllText(Path.Combine(root, "CustMulti\\Descriptor", "CustMultiTests.xml"), "<AxModelInfo><Name>CustMultiTests</Name></AxModelInfo>");
+
+            Assert.Equal(new[] { "CustAlpha" }, new D365ModelSorter().GetCustomizedModels());
+        }
+
+        [Fact]
         public void DependencyCycleIsReported()
         {
             AddModel("CustA", "Fabrikam", "CustB");

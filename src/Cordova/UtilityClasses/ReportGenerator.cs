@@ -81,6 +81,7 @@ namespace Cordova.UtilityClasses
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + " " + ex.InnerException?.Message);
+                filename = "";
             }
             return filename;
         }

@@ -373,6 +373,7 @@ namespace Cordova.UtilityClasses
                         ConflictSolver conflictSolver = new ConflictSolver(this.parentWindow, ConflictType.GetLatest, null);
                         conflictSolver.Owner = this.parentWindow;
                         bool? result = conflictSolver.ShowDialog();
+                        done = result == true;
                         Mouse.OverrideCursor = Cursors.Wait;
                     }
                 }
@@ -548,6 +549,7 @@ namespace Cordova.UtilityClasses
                         ConflictSolver conflictSolver = new ConflictSolver(this.parentWindow, ConflictType.CheckIn, null);
                         conflictSolver.Owner = this.parentWindow;
                         bool? result = conflictSolver.ShowDialog();
+                        retry = result != true;
                         Mouse.OverrideCursor = Cursors.Wait;
                     }
                 }

@@ -31,12 +31,20 @@ namespace Cordova.UtilityClasses
 
         public TfvcHttpClient GetTfvcHttpClient()
         {
-            return vssConnection.GetClient<TfvcHttpClient>();
+            return Connection().GetClient<TfvcHttpClient>();
         }
 
         public WorkItemTrackingHttpClient GetWorkItemTrackingHttpClient()
         {
-            return vssConnection.GetClient<WorkItemTrackingHttpClient>();
+            return Connection().GetClient<WorkItemTrackingHttpClient>();
+        }
+
+        // Without a connection the callers show this message instead of a null reference
+        VssConnection Connection()
+        {
+            if (vssConnection == null)
+                throw new InvalidOperationException("Couldn't connect to Azure DevOps. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'");
+            return vssConnection;
         }
     }
 }

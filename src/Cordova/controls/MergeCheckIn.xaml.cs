@@ -165,7 +165,7 @@ namespace Cordova.Controls
                 switch(mergeType)
                 {
                     case MergeType.Merge:
-                        mergeOptionsEx = MergeOptionsEx.None;
+                        mergeOptionsEx = baseless ? MergeOptionsEx.Baseless : MergeOptionsEx.None;
                         break;
                     case MergeType.Discard:
                         break;
@@ -210,13 +210,16 @@ namespace Cordova.Controls
                 checkInNumber = parentWindow.Tasks.CheckIn(targetBranch.Path, txtComment.Text,
                     mergeCandidate.WorkItemId);
 
-                parentWindow.MergeLogTasks.updateCheckInOperation(mergeLogId,
-                    checkInNumber, txtComment.Text, mergeCandidate.WorkItemId);
+                if (checkInNumber > 0)
+                {
+                    parentWindow.MergeLogTasks.updateCheckInOperation(mergeLogId,
+                        checkInNumber, txtComment.Text, mergeCandidate.WorkItemId);
 
-                elementNum++;
-                GetNewMergeCandidate();
-                mergeCandidatesControl.RefreshControl();
-                mergeCandidatesControl.ReselectRows(uSelectedMergeCandidates);
+                    elementNum++;
+                    GetNewMergeCandidate();
+                    mergeCandidatesControl.RefreshControl();
+                    mergeCandidatesControl.ReselectRows(uSelectedMergeCandidates);
+                }
  
             }
             Mouse.OverrideCursor = null;

@@ -80,6 +80,8 @@ namespace Cordova.Forms.Build
                 foreach (Model model in models.Where(x => x.Checked))
                 {
                     string log = Path.Combine(Properties.Settings.Default.BuildLogFolder, model.Name + ".log");
+                    if (File.Exists(log))
+                        File.Delete(log); // an old log would pass for this build's result
                     string arguments = $"-metadata=\"{metadataPath}\" -compilermetadata=\"{packages}\" -modelmodule=\"{model.Name}\" " +
                         $"-output=\"{Path.Combine(packages, model.Name, "bin")}\" -referenceFolder=\"{packages}\" -log=\"{log}\"";
                     using (Process xppc = Process.Start(new ProcessStartInfo(Path.Combine(packages, "bin", "xppc.exe"), arguments) { UseShellExecute = false, CreateNoWindow = true }))

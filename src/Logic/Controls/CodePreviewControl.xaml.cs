@@ -72,19 +72,26 @@ namespace Cordova.Controls
             //Write script into file 
             File.WriteAllText(Properties.Settings.Default.WorkingFolder + "\\" + fileName, code);
 
-            Process cmd = new Process();
-            cmd.StartInfo.UseShellExecute = false;            
-            cmd.StartInfo.WorkingDirectory = Properties.Settings.Default.WorkingFolder;
-            cmd.StartInfo.FileName = Properties.Settings.Default.WorkingFolder + "\\" + fileName;
-            cmd.StartInfo.RedirectStandardOutput = true;
+            try
+            {
+                using (Process cmd = new Process())
+                {
+                    cmd.StartInfo.UseShellExecute = false;
+                    cmd.StartInfo.WorkingDirectory = Properties.Settings.Default.WorkingFolder;
+                    cmd.StartInfo.FileName = Properties.Settings.Default.WorkingFolder + "\\" + fileName;
+                    cmd.StartInfo.RedirectStandardOutput = true;
 
-            cmd.Start();
-            cmd.StandardOutput.ReadToEnd();
-            cmd.WaitForExit();
+                    cmd.Start();
+                    cmd.StandardOutput.ReadToEnd();
+                    cmd.WaitForExit();
+                }
+            }
+            finally
+            {
+                FileInfo fi = new FileInfo(Properties.Settings.Default.WorkingFolder + "\\" + fileName);
 
-            FileInfo fi = new FileInfo(Properties.Settings.Default.WorkingFolder + "\\" + fileName);
-
-            fi.Delete();
+                fi.Delete();
+            }
         }
     }
 }

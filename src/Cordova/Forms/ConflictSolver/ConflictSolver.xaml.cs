@@ -12,7 +12,7 @@ namespace Cordova.Forms.ConflictSolver
 {
     /// <summary>
     /// Interaction logic for ConflictSolver.xaml
-    /// Closing lets the caller try its operation again; Abort (merge only) returns true and the caller undoes the merge
+    /// Closing lets the caller try its operation again; Abort returns true and the caller stops (and undoes a merge)
     /// </summary>
     public partial class ConflictSolver : Window
     {
@@ -27,7 +27,6 @@ namespace Cordova.Forms.ConflictSolver
             {
                 this.Title += " (" + conflictParms.sourceBranch.Path + " to " + conflictParms.targetBranch.Path + ")";
             }
-            cmdAbort.Visibility = conflictType == ConflictType.Merge ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -66,7 +65,8 @@ namespace Cordova.Forms.ConflictSolver
                 Mouse.OverrideCursor = null;
                 if (resolution == Resolution.AcceptMerge && Properties.Settings.Default.MergeTool == (int)MergeTools.VisualStudioDiffTool)
                 {
-                    System.Diagnostics.Process.Start(Properties.Settings.Default.MergeToolLocation, "/m \"" + tmpFiles.sourceSeverFile + "\" \"" + tmpFiles.targetLocalFile + "\" \"" + tmpFiles.baseFile + "\" \"" + tmpFiles.resultFile + "\"").WaitForExit();
+                    using (System.Diagnostics.Process mergeTool = System.Diagnostics.Process.Start(Properties.Settings.Default.MergeToolLocation, "/m \"" + tmpFiles.sourceSeverFile + "\" \"" + tmpFiles.targetLocalFile + "\" \"" + tmpFiles.baseFile + "\" \"" + tmpFiles.resultFile + "\""))
+                        mergeTool.WaitForExit();
                     if (!File.Exists(tmpFiles.resultFile))
                     {
                         return;

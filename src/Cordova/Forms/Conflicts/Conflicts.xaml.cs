@@ -104,14 +104,16 @@ namespace Cordova.Forms.Conflicts
 
                 if (Properties.Settings.Default.MergeTool == (int)MergeTools.VisualStudioDiffTool)
                 {
-                    System.Diagnostics.Process pProcess = new System.Diagnostics.Process();
-                    pProcess.StartInfo.UseShellExecute = false;
-                    pProcess.StartInfo.CreateNoWindow = true;
-                    pProcess.StartInfo.WorkingDirectory = Cordova.Properties.Settings.Default.WorkingFolder;
-                    pProcess.StartInfo.FileName = Properties.Settings.Default.MergeToolLocation;
-                    pProcess.StartInfo.Arguments = "\"" + uMergeLogConflict.FileNameSourceServer + "\" \"" + uMergeLogConflict.FileNameResult + "\" ";
-                    pProcess.Start();
-                    pProcess.WaitForExit();
+                    using (System.Diagnostics.Process pProcess = new System.Diagnostics.Process())
+                    {
+                        pProcess.StartInfo.UseShellExecute = false;
+                        pProcess.StartInfo.CreateNoWindow = true;
+                        pProcess.StartInfo.WorkingDirectory = Cordova.Properties.Settings.Default.WorkingFolder;
+                        pProcess.StartInfo.FileName = Properties.Settings.Default.MergeToolLocation;
+                        pProcess.StartInfo.Arguments = "\"" + uMergeLogConflict.FileNameSourceServer + "\" \"" + uMergeLogConflict.FileNameResult + "\" ";
+                        pProcess.Start();
+                        pProcess.WaitForExit();
+                    }
                 }
 
             }
