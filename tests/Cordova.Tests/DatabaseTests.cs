@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Cordova.Tests
 {
-    // The EF model (src/CS/DB/CordovaModel.*), the SQL scripts (src/Scripts) and the connection strings.
+    // The EF model (src/DB/CordovaModel.*), the SQL scripts (src/Scripts) and the connection strings.
     // No SQL Server is needed: EF renders a query's SQL from the embedded model without connecting.
     // Under Mono, new Entities() cannot be used: EF enumerates all types of Cordova.exe (for its
     // DbConfiguration and CLR entity classes), and its WPF classes do not load there. So the queries go
@@ -71,7 +71,7 @@ namespace Cordova.Tests
             Assert.Contains("[Extent1].[DBVersion] AS [DBVersion]", Sql("SELECT VALUE x.DBVersion1 FROM Entities.DBVersions AS x"));
         }
 
-        // what EF checks when it maps the classes of src/CS/DB: each DbSet's class is in the model, with
+        // what EF checks when it maps the classes of src/DB: each DbSet's class is in the model, with
         // exactly the model's properties and navigation properties, of the matching types
         [Fact]
         public void EntityClassesMatchTheModel()
