@@ -7,8 +7,8 @@ namespace Cordova.CS
 {
     public class SingleConnection
     {
-        private static SingleConnection? _ConsString;
-        private string? _String;
+        private static SingleConnection? _Instance;
+        private string? _ConnectionString;
 
         private SingleConnection() // this is the constructor, don't allow multiple instances
         {
@@ -20,17 +20,17 @@ namespace Cordova.CS
             //see if iniialized elsewhere
             get
             {
-                if (_ConsString == null) //not elsewhere initalized then initialize
+                if (_Instance == null) //not elsewhere initalized then initialize
                 {
-                    _ConsString = new()            {
-                        _String = Connect()
+                    _Instance = new()            {
+                        _ConnectionString = Connect()
                         };
 
-                    return _ConsString._String;
+                    return _Instance._ConnectionString;
                 }
                 else
                 {
-                    return _ConsString._String;
+                    return _Instance._ConnectionString;
                 }
             }
         }

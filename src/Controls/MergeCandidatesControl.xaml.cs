@@ -524,7 +524,7 @@ namespace Cordova.Controls
             }
         }
 
-        private void cmdForceMerce_Click(object sender, RoutedEventArgs e)
+        private void cmdForceMerge_Click(object sender, RoutedEventArgs e)
         {
             Save();
             if (Prompt.IsChecked == true)

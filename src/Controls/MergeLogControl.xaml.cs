@@ -108,7 +108,7 @@ namespace Cordova.Controls
 
         #region Commands
 
-        private void cmdForceMerce_Click(object sender, RoutedEventArgs e)
+        private void cmdForceMerge_Click(object sender, RoutedEventArgs e)
         {
             List<UMergeLog> selectedItems = new List<UMergeLog>();
             parentWindow.MergeLogTasks.MergeLogConflicts = new List<MergeLogConflict>();

@@ -76,12 +76,12 @@ namespace Cordova.Settings
                     BranchSelectorTag.ChildrenLoaded = true;
                     BranchSelectorTag.FullPath = item1.ServerItem;
 
-                    Telerik.Windows.Controls.RadTreeViewItem OtlItem = new Telerik.Windows.Controls.RadTreeViewItem();
-                    OtlItem.DefaultImageSrc = "/images/FolderClosed.png";
-                    OtlItem.IsExpanded = false;
-                    OtlItem.Header = item1.ServerItem.Substring(path.Length + 1, item1.ServerItem.Length - path.Length - 1);
-                    OtlItem.Tag = BranchSelectorTag;
-                    parentItem.Items.Add(OtlItem);
+                    Telerik.Windows.Controls.RadTreeViewItem folderItem = new Telerik.Windows.Controls.RadTreeViewItem();
+                    folderItem.DefaultImageSrc = "/images/FolderClosed.png";
+                    folderItem.IsExpanded = false;
+                    folderItem.Header = item1.ServerItem.Substring(path.Length + 1, item1.ServerItem.Length - path.Length - 1);
+                    folderItem.Tag = BranchSelectorTag;
+                    parentItem.Items.Add(folderItem);
 
                     foreach (var item2 in parentWindow.Tasks.GetFolders(item1.ServerItem))
                     {
@@ -89,12 +89,12 @@ namespace Cordova.Settings
                         BranchSelectorTag2.ChildrenLoaded = false;
                         BranchSelectorTag2.FullPath = item2.ServerItem;
 
-                        Telerik.Windows.Controls.RadTreeViewItem OtlItem2 = new Telerik.Windows.Controls.RadTreeViewItem();
-                        OtlItem2.DefaultImageSrc = "/images/FolderClosed.png";
-                        OtlItem2.IsExpanded = false;
-                        OtlItem2.Header = item2.ServerItem.Substring(item1.ServerItem.Length + 1, item2.ServerItem.Length - item1.ServerItem.Length - 1);
-                        OtlItem2.Tag = BranchSelectorTag2;
-                        OtlItem.Items.Add(OtlItem2);
+                        Telerik.Windows.Controls.RadTreeViewItem subFolderItem = new Telerik.Windows.Controls.RadTreeViewItem();
+                        subFolderItem.DefaultImageSrc = "/images/FolderClosed.png";
+                        subFolderItem.IsExpanded = false;
+                        subFolderItem.Header = item2.ServerItem.Substring(item1.ServerItem.Length + 1, item2.ServerItem.Length - item1.ServerItem.Length - 1);
+                        subFolderItem.Tag = BranchSelectorTag2;
+                        folderItem.Items.Add(subFolderItem);
                     }
 
                 }

@@ -637,9 +637,9 @@ namespace Cordova.UtilityClasses
 
                     using (SqlCommand cmd = new SqlCommand("SELECT MAX(DBVersion) FROM DBVersion", conn))
                     {
-                        int iDBActualVersion = 4;
-                        int iActualDBVersion = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
-                        for (int i = iActualDBVersion; i <= iDBActualVersion; i++) 
+                        int iLatestDBVersion = 4;
+                        int iNextDBVersion = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
+                        for (int i = iNextDBVersion; i <= iLatestDBVersion; i++) 
                         {
                             string[] sqlStmnts = UtilityFunctions.ReadScript(PadFileName(i) + ".txt").Split(sep, StringSplitOptions.RemoveEmptyEntries);
                             foreach (string stmnt in sqlStmnts)

@@ -209,7 +209,7 @@ namespace Cordova.UtilityClasses
 
                 }
                 mlc.FileName = tmpFiles.conflict.FileName;
-                mlc.FileNameSourceServer = tmpFiles.sourceSeverFile;
+                mlc.FileNameSourceServer = tmpFiles.sourceServerFile;
                 mlc.FileNameTargetLocal = tmpFiles.targetLocalFile;
                 mlc.FileNameResult = tmpFiles.resultFile;
                 mlc.FileNameBase = tmpFiles.baseFile;
@@ -418,15 +418,15 @@ namespace Cordova.UtilityClasses
                 VersionSpec[] versionSpecS = VersionSpec.Parse(changesetIdStart.ToString(), "");
                 VersionSpec[] versionSpecE = VersionSpec.Parse(changesetIdEnd.ToString(), "");
 
-                bool done = true;
+                bool retry = true;
                 Workspace workspace = vcsWrapper.GetWorkspace();
 
-                while (done)
+                while (retry)
                 {
                     GetStatus results = workspace.Merge(itemSpec, targetBranch.Path, versionSpecS[0], versionSpecE[0], LockLevel.None, mergeOptions);
                     if (results.NumConflicts == 0)
                     {
-                        done = false;
+                        retry = false;
                     }
                     else
                     {
@@ -441,7 +441,7 @@ namespace Cordova.UtilityClasses
                         bool? result = conflictSolver.ShowDialog();
                         if (result == true)
                         {
-                            done = false;
+                            retry = false;
                             Mouse.OverrideCursor = null;
                             return false;
                         }

@@ -51,12 +51,12 @@ namespace Cordova.Forms.ConflictSolver
                 TmpFiles tmpFiles = new TmpFiles
                 {
                     conflict = conflict,
-                    sourceSeverFile = fileName + "Server.MergeLogConflict",
+                    sourceServerFile = fileName + "Server.MergeLogConflict",
                     targetLocalFile = fileName + "Local.MergeLogConflict",
                     baseFile = fileName + "Base.MergeLogConflict",
                     resultFile = fileName + "Result.MergeLogConflict"
                 };
-                conflict.DownloadTheirFile(tmpFiles.sourceSeverFile);
+                conflict.DownloadTheirFile(tmpFiles.sourceServerFile);
                 conflict.DownloadYourFile(tmpFiles.targetLocalFile);
                 if (!conflict.IsBaseless)
                     conflict.DownloadBaseFile(tmpFiles.baseFile);
@@ -65,7 +65,7 @@ namespace Cordova.Forms.ConflictSolver
                 Mouse.OverrideCursor = null;
                 if (resolution == Resolution.AcceptMerge && Properties.Settings.Default.MergeTool == (int)MergeTools.VisualStudioDiffTool)
                 {
-                    using (System.Diagnostics.Process mergeTool = System.Diagnostics.Process.Start(Properties.Settings.Default.MergeToolLocation, "/m \"" + tmpFiles.sourceSeverFile + "\" \"" + tmpFiles.targetLocalFile + "\" \"" + tmpFiles.baseFile + "\" \"" + tmpFiles.resultFile + "\""))
+                    using (System.Diagnostics.Process mergeTool = System.Diagnostics.Process.Start(Properties.Settings.Default.MergeToolLocation, "/m \"" + tmpFiles.sourceServerFile + "\" \"" + tmpFiles.targetLocalFile + "\" \"" + tmpFiles.baseFile + "\" \"" + tmpFiles.resultFile + "\""))
                         mergeTool.WaitForExit();
                     if (!File.Exists(tmpFiles.resultFile))
                     {

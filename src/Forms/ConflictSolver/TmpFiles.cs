@@ -8,7 +8,7 @@ namespace Cordova.Forms.ConflictSolver
     public class TmpFiles
     {
         public Conflict conflict;
-        public string sourceSeverFile;
+        public string sourceServerFile;
         public string targetLocalFile;
         public string resultFile;
         public string baseFile;
