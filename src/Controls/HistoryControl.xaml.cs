@@ -235,7 +235,6 @@ namespace Cordova.Controls
             radPane.Header = "Pending changes";
             radPane.Content = new PendingChanges(sourceBranch, pendingChanges, radPane,
               parentWindow.paneGroupB, parentWindow, this);
-            pendingChanges = parentWindow.Tasks.GetPendingChanges(sourceBranch.Path);
             parentWindow.paneGroupB.Items.Add(radPane);
           }
           else

@@ -162,17 +162,6 @@ namespace Cordova.Controls
                     mergeOptionsEx = mergeOptionsEx | MergeOptionsEx.Baseless;
                 }
 
-                switch(mergeType)
-                {
-                    case MergeType.Merge:
-                        mergeOptionsEx = baseless ? MergeOptionsEx.Baseless : MergeOptionsEx.None;
-                        break;
-                    case MergeType.Discard:
-                        break;
-                    case MergeType.Force:
-                        break;
-                }
-                
                 if (parentWindow.Tasks.Merge(sourceBranch, targetBranch, mergeCandidate.ChangesetId, 
                     mergeCandidate.ChangesetId, mergeOptionsEx))
                 {

@@ -62,7 +62,7 @@ namespace Cordova.Controls
             {
                 if (batchId == 0)
                 {
-                    mergeLogs = context.MergeLogViews.OrderBy(x => x.MergeLogId).OrderByDescending(x => x.MergeLogId).ToList();
+                    mergeLogs = context.MergeLogViews.OrderByDescending(x => x.MergeLogId).ToList();
                 }
                 else
                 {

@@ -57,7 +57,6 @@ namespace Cordova.Settings
                 grdMain.ItemsSource = context.FormConfigurations.Local;
                 DataGridViewColumns cols = new DataGridViewColumns(grdMain, System.Windows.Controls.SelectionMode.Single);
                 cols.AddTextCol("", "FormConfigId").IsFilterable = false;
-                context.ReportTypes.Load();
                 cols.AddComboBoxCol("Type", "ReportTypeId", "ReportTypeDesc", "ReportTypeId", context.ReportTypes.Local).IsFilterable = false;
                 cols.AddTextCol("Description", "FormConfigDesc", true).IsFilterable = false;
                 sourceBranchContext.Branches.Load();
@@ -224,7 +223,7 @@ namespace Cordova.Settings
             {
                 DB.FormConfiguration frmConfiguration = new DB.FormConfiguration();
                 frmConfiguration.ReportTypeId = 0;
-                frmConfiguration.Order = (int)grdMain.Items.Count + 1;
+                frmConfiguration.Order = grdMain.Items.Count + 1;
                 frmConfiguration.FormConfigDesc = "";
                 using (Entities context = new Entities())
                 {

@@ -41,7 +41,6 @@ namespace Cordova.UtilityClasses
             }
             foreach (PendingChange pc in pendingChanges)
             {
-                string file = GetFileBackSlash(pc.LocalItem);
                 string folder = GetFolderBackSlash(pc.LocalItem);
 
                 if (!orderedStringList.Contains(folder))
@@ -79,7 +78,7 @@ namespace Cordova.UtilityClasses
 
                 for (int i = treeRoots.Count - 1; i > -1; i--)
                 {
-                    RadTreeViewItem treeItem = (RadTreeViewItem)treeRoots[i];
+                    RadTreeViewItem treeItem = treeRoots[i];
                     string tag = treeItem.Tag as string;
                     if (folder.StartsWith(tag) && folder.Substring(tag.Length, folder.Length-tag.Length).StartsWith("\\"))
                     {
@@ -121,7 +120,7 @@ namespace Cordova.UtilityClasses
 
                 for (int i = 0; i < treeRoots.Count; i++)
                 {
-                    RadTreeViewItem treeItem = (RadTreeViewItem)treeRoots[i];
+                    RadTreeViewItem treeItem = treeRoots[i];
                     string tag = treeItem.Tag as string;
                     if (folderName == tag)
                     {
@@ -210,7 +209,6 @@ namespace Cordova.UtilityClasses
             }
             foreach (TfvcChange tc in changes)
             {
-                string file = GetFile(tc.Item.Path);
                 string folder = GetFolder(tc.Item.Path);
 
                 if (!unOrderedStringList.Contains(folder))
@@ -248,7 +246,7 @@ namespace Cordova.UtilityClasses
 
                 for (int i = treeRoots.Count - 1; i > -1; i--)
                 {
-                    RadTreeViewItem treeItem = (RadTreeViewItem)treeRoots[i];
+                    RadTreeViewItem treeItem = treeRoots[i];
                     string tag = treeItem.Tag as string;
                     if (folder.StartsWith(tag) && folder.Substring(tag.Length, folder.Length - tag.Length).StartsWith("/"))
                     {
@@ -289,7 +287,7 @@ namespace Cordova.UtilityClasses
 
                     for (int i = 0; i < treeRoots.Count; i++)
                     {
-                        RadTreeViewItem treeItem = (RadTreeViewItem)treeRoots[i];
+                        RadTreeViewItem treeItem = treeRoots[i];
                         string tag = treeItem.Tag as string;
                         if (folderName == tag)
                         {

@@ -27,7 +27,6 @@ namespace Cordova.UtilityClasses
             string filename = "";
             try
             {
-                List<ReportTab> Tabs = new List<ReportTab>();
                 ReportConfiguration rc;
                 DateTime date = DateTime.Now;
 

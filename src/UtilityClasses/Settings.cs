@@ -218,9 +218,6 @@ namespace Cordova.UtilityClasses
             USettings cordovaSettings = new USettings();
             try
             {
-                
-                StringBuilder sb = new StringBuilder();
-                Dictionary<string, string> fieldsVals = new Dictionary<string, string>();
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.XmlResolver = null;
 
@@ -562,7 +559,6 @@ namespace Cordova.UtilityClasses
                 if (Properties.Settings.Default.MergeTool == 1 && string.IsNullOrEmpty(Properties.Settings.Default.MergeToolLocation))
                 {
                     List<string> possibleFiles = new List<string>();
-                    string strUserName = Environment.GetEnvironmentVariable("username");
                     possibleFiles.Add(@"C:\Program Files\Microsoft Visual Studio\2022\Professional\Common7\IDE\CommonExtensions\Microsoft\TeamFoundation\Team Explorer\vsDiffMerge.exe");
                     possibleFiles.Add(@"C:\Program Files (x86)\Microsoft Visual Studio\2019\Professional\Common7\IDE\CommonExtensions\Microsoft\TeamFoundation\Team Explorer\vsDiffMerge.exe");
                     foreach (string strPossibleFileName in possibleFiles)

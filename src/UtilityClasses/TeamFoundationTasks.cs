@@ -191,10 +191,7 @@ namespace Cordova.UtilityClasses
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 vcsWrapper.GetWorkspace().ResolveConflict(tmpFiles.conflict);
-                MergeLogConflict mlc = new MergeLogConflict
-                {
-
-                };
+                MergeLogConflict mlc = new MergeLogConflict();
                 switch (tmpFiles.conflict.Resolution)
                 {
                     case Resolution.AcceptMerge:
@@ -513,7 +510,6 @@ namespace Cordova.UtilityClasses
 
                 WorkspaceCheckInParameters myCheckinParameters = new WorkspaceCheckInParameters(
                     new ItemSpec[] {new ItemSpec(targetBranchPath, RecursionType.Full) }, comments);
-                VssConnectionWrapper m_vssConnetion = new VssConnectionWrapper();
 
                 bool retry = true;
                 Workspace workspace = vcsWrapper.GetWorkspace();

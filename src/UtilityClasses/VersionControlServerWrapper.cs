@@ -22,7 +22,7 @@ namespace Cordova.UtilityClasses
             {
                 if (!string.IsNullOrEmpty(Properties.Settings.Default.ADOOrgURL) && !string.IsNullOrEmpty(Properties.Settings.Default.ADOPersonalAccessToken)) 
                 {
-                    tpc = new TfsTeamProjectCollection(new Uri(Properties.Settings.Default.ADOOrgURL), (VssCredentials)new VssBasicCredential(string.Empty, StaticMethods.DecryptString(Properties.Settings.Default.ADOPersonalAccessToken)));
+                    tpc = new TfsTeamProjectCollection(new Uri(Properties.Settings.Default.ADOOrgURL), new VssBasicCredential(string.Empty, StaticMethods.DecryptString(Properties.Settings.Default.ADOPersonalAccessToken)));
                     versionControlServer = tpc.GetService<VersionControlServer>();
                     workItemStore = tpc.GetService<WorkItemStore>();
                 }

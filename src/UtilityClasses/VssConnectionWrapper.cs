@@ -19,7 +19,7 @@ namespace Cordova.UtilityClasses
             {
                 if (!string.IsNullOrEmpty(Properties.Settings.Default.ADOOrgURL) && !string.IsNullOrEmpty(Properties.Settings.Default.ADOPersonalAccessToken))
                 {
-                    vssConnection = new VssConnection(new Uri(Properties.Settings.Default.ADOOrgURL), (VssCredentials)new VssBasicCredential(string.Empty, StaticMethods.DecryptString(Properties.Settings.Default.ADOPersonalAccessToken)));
+                    vssConnection = new VssConnection(new Uri(Properties.Settings.Default.ADOOrgURL), new VssBasicCredential(string.Empty, StaticMethods.DecryptString(Properties.Settings.Default.ADOPersonalAccessToken)));
                 }
             }
             catch (Exception l_exc)
