@@ -556,7 +556,7 @@ namespace Cordova.UtilityClasses
                         }
                     }
                 }
-                if (Properties.Settings.Default.MergeTool == 1 && string.IsNullOrEmpty(Properties.Settings.Default.MergeToolLocation))
+                if (Properties.Settings.Default.MergeTool == (int)MergeTools.VisualStudioDiffTool && string.IsNullOrEmpty(Properties.Settings.Default.MergeToolLocation))
                 {
                     List<string> possibleFiles = new List<string>();
                     possibleFiles.Add(@"C:\Program Files\Microsoft Visual Studio\2022\Professional\Common7\IDE\CommonExtensions\Microsoft\TeamFoundation\Team Explorer\vsDiffMerge.exe");

@@ -195,13 +195,13 @@ namespace Cordova.UtilityClasses
                 switch (tmpFiles.conflict.Resolution)
                 {
                     case Resolution.AcceptMerge:
-                        mlc.ConflictResolutionTypeId = 2;
+                        mlc.ConflictResolutionTypeId = (int)ConflictResolutionTypes.ThreeWayMerge;
                         break;
                     case Resolution.AcceptTheirs:
-                        mlc.ConflictResolutionTypeId = 0;
+                        mlc.ConflictResolutionTypeId = (int)ConflictResolutionTypes.KeepOrigin;
                         break;
                     case Resolution.AcceptYours:
-                        mlc.ConflictResolutionTypeId = 1;
+                        mlc.ConflictResolutionTypeId = (int)ConflictResolutionTypes.KeepTarget;
                         break;
 
                 }
