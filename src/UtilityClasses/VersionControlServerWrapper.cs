@@ -12,6 +12,7 @@ namespace Cordova.UtilityClasses
     public class VersionControlServerWrapper
     {
         private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private const string ConnectionSettingsMessage = "Couldn't connect to the version control server. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'";
 
         TfsTeamProjectCollection       tpc;
         VersionControlServer        versionControlServer;
@@ -30,7 +31,7 @@ namespace Cordova.UtilityClasses
             catch (Exception ex) 
             {
                 logger.Error(ex.Message, ex);
-                MessageBox.Show("Couldn't connect to the version control server. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'");
+                MessageBox.Show(ConnectionSettingsMessage);
             }
         }
         public VersionControlServer GetVersionControlServer()
@@ -46,7 +47,7 @@ namespace Cordova.UtilityClasses
         {
             if (versionControlServer == null)
             {
-                MessageBox.Show("Couldn't connect to the version control server. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'");
+                MessageBox.Show(ConnectionSettingsMessage);
                 return null;
             }
             if (Properties.Settings.Default.Workspace.IsNullOrEmpty()) 

@@ -11,6 +11,7 @@ namespace Cordova.UtilityClasses
     public class VssConnectionWrapper
     {
         private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private const string ConnectionSettingsMessage = "Couldn't connect to Azure DevOps. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'";
 
         VssConnection vssConnection;
         public VssConnectionWrapper()
@@ -25,7 +26,7 @@ namespace Cordova.UtilityClasses
             catch (Exception l_exc)
             {
                 logger.Error(l_exc.Message, l_exc);
-                MessageBox.Show("Couldn't connect to Azure DevOps. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'", "Error");
+                MessageBox.Show(ConnectionSettingsMessage, "Error");
             }
         }
 
@@ -43,7 +44,7 @@ namespace Cordova.UtilityClasses
         VssConnection Connection()
         {
             if (vssConnection == null)
-                throw new InvalidOperationException("Couldn't connect to Azure DevOps. Please check the 'Org URL' and 'Personal access token' settings in the 'Azure DevOps' tab in 'General settings'");
+                throw new InvalidOperationException(ConnectionSettingsMessage);
             return vssConnection;
         }
     }
